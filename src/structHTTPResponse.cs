@@ -1,0 +1,8 @@
+namespace HTTPWebResponse
+{
+	public struct structHTTPResponse
+	{
+		public bool nReturnValue;
+		public string strHTTPResponse;
+	}
+}
