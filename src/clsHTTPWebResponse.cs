@@ -42,6 +42,7 @@ namespace HTTPWebResponse
 				HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse ();
 				BinaryReader oRead = new BinaryReader (response.GetResponseStream ());
 				byte[] responseBytes = oRead.ReadBytes (4096);
+				response.Close ();
 				objResponse.nReturnValue = true;
 				if (responseBytes.Length == 0) {
 					objResponse.nReturnValue = false;
@@ -102,6 +103,7 @@ namespace HTTPWebResponse
 				} else {
 					responseBytes = oRead.ReadBytes ((int)size);
 				}
+				response.Close ();
 				objResponse.strHTTPResponse = "";
 				objResponse.nReturnValue = true;
 				if (responseBytes.Length == 0) {
