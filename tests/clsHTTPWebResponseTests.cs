@@ -112,28 +112,17 @@ namespace HTTPWebResponse.Tests
 			Assert.Equal ("", objWeb.GetHTTPResponseString (strURL, "GET"));
 		}
 
-		static void Run (string strArguments)
-		{
-			Process.Start (new ProcessStartInfo ("openssl", strArguments) { UseShellExecute = false }).WaitForExit ();
-		}
-
 		[Fact]
 		public void BothCalls_SelfSignedCertificate_AreRefused ()
 		{
 			string strDir = Path.Combine (Path.GetTempPath (), Guid.NewGuid ().ToString ());
 			Directory.CreateDirectory (strDir);
 			string strKey = Path.Combine (strDir, "key.pem"), strCert = Path.Combine (strDir, "cert.pem");
-			Run ("req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -keyout " + strKey + " -out " + strCert);
+			Process.Start ("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -keyout " + strKey + " -out " + strCert).WaitForExit ();
 			int nPort = FreePort ();
 			Process objServer = Process.Start (new ProcessStartInfo ("openssl", "s_server -www -accept 127.0.0.1:" + nPort + " -key " + strKey + " -cert " + strCert) { UseShellExecute = false, RedirectStandardOutput = true });
 			try {
-				for (int i = 0; i < 50; i++) {
-					try {
-						new TcpClient ("127.0.0.1", nPort).Close ();
-						break;
-					} catch (SocketException) {
-						Thread.Sleep (100);
-					}
+				for (string strLine = ""; strLine != null && strLine != "ACCEPT"; strLine = objServer.StandardOutput.ReadLine ()) {
 				}
 				string strURL = "https://127.0.0.1:" + nPort + "/";
 				Assert.StartsWith ("Error occurred while parsing the response", objWeb.GetHTTPResponse (strURL, "GET"));
