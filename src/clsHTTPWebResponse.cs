@@ -12,10 +12,10 @@ namespace HTTPWebResponse
 			structHTTPResponse objResponse = new structHTTPResponse ();
 			try {
 				HttpWebRequest webRequest = null;
-				ServicePointManager.ServerCertificateValidationCallback += customXertificateValidation;
+				ServicePointManager.ServerCertificateValidationCallback = customXertificateValidation;
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
 				if (strRequestMethod.ToUpper ().Trim () == "POST") {
-					string[] arrSplitURL = strURL.Split (new char[]{ '?' });
+					string[] arrSplitURL = strURL.Split (new char[]{ '?' }, 2);
 					string strRequestURL = string.Empty;
 					string strRequestData = string.Empty;
 					strRequestURL = arrSplitURL [0];
@@ -47,7 +47,7 @@ namespace HTTPWebResponse
 				if (responseBytes.Length == 0) {
 					objResponse.nReturnValue = false;
 				}
-				objResponse.strHTTPResponse = System.Text.Encoding.ASCII.GetString (responseBytes);
+				objResponse.strHTTPResponse = System.Text.Encoding.UTF8.GetString (responseBytes);
 			} catch (Exception ex) {
 				objResponse.nReturnValue = false;
 				string strErrMsg = "Error occurred while parsing the response" + ex.ToString ();
@@ -64,11 +64,11 @@ namespace HTTPWebResponse
 			structHTTPResponse objResponse = new structHTTPResponse ();
 			try {
 				HttpWebRequest webRequest = null;
-				ServicePointManager.ServerCertificateValidationCallback += customXertificateValidation;
+				ServicePointManager.ServerCertificateValidationCallback = customXertificateValidation;
 				ServicePointManager.Expect100Continue = true;
-				ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
+				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
 				if (strRequestMethod.ToUpper ().Trim () == "POST") {
-					string[] arrSplitURL = strURL.Split (new char[]{ '?' });
+					string[] arrSplitURL = strURL.Split (new char[]{ '?' }, 2);
 					string strRequestURL = string.Empty;
 					string strRequestData = string.Empty;
 					strRequestURL = arrSplitURL [0];
@@ -109,7 +109,7 @@ namespace HTTPWebResponse
 				if (responseBytes.Length == 0) {
 					objResponse.nReturnValue = false;
 				}
-				objResponse.strHTTPResponse = System.Text.Encoding.ASCII.GetString (responseBytes);
+				objResponse.strHTTPResponse = System.Text.Encoding.UTF8.GetString (responseBytes);
 			} catch (Exception ex) {
 				objResponse.nReturnValue = false;
 				string strErrMsg = "Error occurred while parsing the response" + ex.ToString ();

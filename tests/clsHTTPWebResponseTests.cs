@@ -37,7 +37,7 @@ namespace HTTPWebResponse.Tests
 					strPath = objContext.Request.Url.AbsolutePath;
 					strContentType = objContext.Request.ContentType;
 					strBody = new StreamReader (objContext.Request.InputStream).ReadToEnd ();
-					byte[] bytes = Encoding.ASCII.GetBytes (strReply);
+					byte[] bytes = Encoding.UTF8.GetBytes (strReply);
 					objContext.Response.StatusCode = nStatus;
 					if (bChunked) {
 						objContext.Response.SendChunked = true;
@@ -80,15 +80,23 @@ namespace HTTPWebResponse.Tests
 		[Fact]
 		public void BothCalls_Post_SendQueryStringAsFormBody ()
 		{
-			string strURL = Serve ("posted") + "form/submit?name=abc&n=1";
+			string strURL = Serve ("posted") + "form/submit?name=a?b&n=1";
 			Assert.Equal ("posted", objWeb.GetHTTPResponse (strURL, " post "));
 			Assert.Equal ("POST", strMethod);
 			Assert.Equal ("/form/submit", strPath);
 			Assert.Equal ("application/x-www-form-urlencoded", strContentType);
-			Assert.Equal ("name=abc&n=1", strBody);
+			Assert.Equal ("name=a?b&n=1", strBody);
 			strBody = null;
 			Assert.Equal ("posted", objWeb.GetHTTPResponseString (strURL, " post "));
-			Assert.Equal ("name=abc&n=1", strBody);
+			Assert.Equal ("name=a?b&n=1", strBody);
+		}
+
+		[Fact]
+		public void BothCalls_Utf8Body_ReturnSameText ()
+		{
+			string strURL = Serve ("caf\u00e9");
+			Assert.Equal ("caf\u00e9", objWeb.GetHTTPResponse (strURL, "GET"));
+			Assert.Equal ("caf\u00e9", objWeb.GetHTTPResponseString (strURL, "GET"));
 		}
 
 		[Fact]
@@ -127,6 +135,8 @@ namespace HTTPWebResponse.Tests
 				string strURL = "https://127.0.0.1:" + nPort + "/";
 				Assert.StartsWith ("Error occurred while parsing the response", objWeb.GetHTTPResponse (strURL, "GET"));
 				Assert.Equal ("", objWeb.GetHTTPResponseString (strURL, "GET"));
+				Assert.Single (ServicePointManager.ServerCertificateValidationCallback.GetInvocationList ());
+				Assert.False (ServicePointManager.SecurityProtocol.HasFlag (SecurityProtocolType.Ssl3));
 			} finally {
 				objServer.Kill ();
 				Directory.Delete (strDir, true);
