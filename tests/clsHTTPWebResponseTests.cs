@@ -92,20 +92,12 @@ namespace HTTPWebResponse.Tests
 		}
 
 		[Fact]
-		public void BothCalls_Utf8Body_ReturnSameText ()
-		{
-			string strURL = Serve ("caf\u00e9");
-			Assert.Equal ("caf\u00e9", objWeb.GetHTTPResponse (strURL, "GET"));
-			Assert.Equal ("caf\u00e9", objWeb.GetHTTPResponseString (strURL, "GET"));
-		}
-
-		[Fact]
 		public void BothCalls_InARowToKeepAliveServer_ReuseConnectionAndReturnBody ()
 		{
-			string strURL = Serve ("same connection");
-			Assert.Equal ("same connection", objWeb.GetHTTPResponse (strURL, "GET"));
+			string strURL = Serve ("same connection caf\u00e9");
+			Assert.Equal ("same connection caf\u00e9", objWeb.GetHTTPResponse (strURL, "GET"));
 			string strFirstClient = strClient;
-			Assert.Equal ("same connection", objWeb.GetHTTPResponseString (strURL, "GET"));
+			Assert.Equal ("same connection caf\u00e9", objWeb.GetHTTPResponseString (strURL, "GET"));
 			Assert.Equal (strFirstClient, strClient);
 		}
 
