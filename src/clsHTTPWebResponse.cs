@@ -12,7 +12,7 @@ namespace HTTPWebResponse
 			structHTTPResponse objResponse = new structHTTPResponse ();
 			try {
 				HttpWebRequest webRequest = null;
-				ServicePointManager.ServerCertificateValidationCallback = customXertificateValidation;
+				ServicePointManager.ServerCertificateValidationCallback = customCertificateValidation;
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
 				if (strRequestMethod.ToUpper ().Trim () == "POST") {
 					string[] arrSplitURL = strURL.Split (new char[]{ '?' }, 2);
@@ -64,7 +64,7 @@ namespace HTTPWebResponse
 			structHTTPResponse objResponse = new structHTTPResponse ();
 			try {
 				HttpWebRequest webRequest = null;
-				ServicePointManager.ServerCertificateValidationCallback = customXertificateValidation;
+				ServicePointManager.ServerCertificateValidationCallback = customCertificateValidation;
 				ServicePointManager.Expect100Continue = true;
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
 				if (strRequestMethod.ToUpper ().Trim () == "POST") {
@@ -121,7 +121,7 @@ namespace HTTPWebResponse
 			}
 			return objResponse.strHTTPResponse;
 		}
-		private bool customXertificateValidation (object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+		private bool customCertificateValidation (object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
 		{
 			return error == SslPolicyErrors.None;
 		}
