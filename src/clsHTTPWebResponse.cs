@@ -112,7 +112,6 @@ namespace HTTPWebResponse
 				objResponse.strHTTPResponse = System.Text.Encoding.UTF8.GetString (responseBytes);
 			} catch (Exception ex) {
 				objResponse.nReturnValue = false;
-				string strErrMsg = "Error occurred while parsing the response" + ex.ToString ();
 				if (ex.ToString ().Length < 4000) {
 					objResponse.strHTTPResponse = "";
 				} else {
